@@ -896,6 +896,18 @@ public class ToyController : MonoBehaviour {
 }
 
 /// <summary>
+/// One toy of the catalogue: its sprite's name, its theme egg, and whether it has been found.
+/// </summary>
+[System.Serializable]
+public class Toy
+{
+    public string toyName;
+    public string themeEgg;
+    public bool toyOpened;
+    public bool toySelected;
+}
+
+/// <summary>
 /// Serialisable list of all toys with their theme and found state; this is what is written to and
 /// read from JSON.
 /// </summary>
