@@ -141,13 +141,13 @@ public class Scene
         return false;
     }
 
-    public static void Wait(float seconds)
+    static void Wait(float seconds)
     {
         for (int i = 0; i < Math.Round(seconds / 0.1f); i++) PlayerLoop.Frame();
     }
 
     /// <summary>Clicks the n-th active button whose path of names ends with the given one.</summary>
-    public void Tap(string path, int n = 1)
+    void Tap(string path, int n)
     {
         Button button = Active(path).Select(g => g.GetComponent<Button>()).Where(b => b).ElementAtOrDefault(n - 1);
         if (button) button.onClick.Invoke();
@@ -161,7 +161,7 @@ public class Scene
     static string PathOf(GameObject g) => g.transform.parent == null ? g.name : PathOf(g.transform.parent.gameObject) + "/" + g.name;
 
     /// <summary>Prints each active panel and under it what shows: images, texts, buttons, pages.</summary>
-    public void Show()
+    void Show()
     {
         foreach (RectTransform t in canvas.GetComponentsInChildren<RectTransform>().Where(t => t.gameObject.activeInHierarchy))
         {
