@@ -89,9 +89,9 @@ public class ToyController : MonoBehaviour {
 
     void OnDestroy()
     {
-        // Only saves while a live instance exists, so data is not written from a half-initialised
-        // object.
-        if (spawned)
+        // Only the live instance saves, so a duplicate destroyed in Awake never writes its unloaded
+        // data over the player's.
+        if (spawned && instance == this)
         {
             SaveToyInfo();
         }
@@ -165,6 +165,7 @@ public class ToyController : MonoBehaviour {
     void RequestInterstitial()
     {
         string adUnitID = "YOUR_INTERSTITIAL_AD_UNIT_ID";
+        if (this.interstitial != null) this.interstitial.Destroy();
         this.interstitial = new InterstitialAd(adUnitID);
         this.interstitial.OnAdLoaded += HandleInterstitialLoaded;
         this.interstitial.OnAdFailedToLoad += HandleInterstitialFailedToLoad;
@@ -849,9 +850,9 @@ public class ToyController : MonoBehaviour {
             ToyData tempToyData = DataStorage.OldLoadFromFIle<ToyData>(StorageMethod.JSON);
             for (int i = 0; i < tempToyData.toyData.Count; i++)
             {
-                // Find returns null for a name missing from the current data, so every old toy
-                // name must still exist.
-                toyGameData.toyData.Find(x => x.toyName == tempToyData.toyData[i].toyName).toyOpened = tempToyData.toyData[i].toyOpened;
+                // Find returns null for a name missing from the current data; such a toy is skipped.
+                Toy toy = toyGameData.toyData.Find(x => x.toyName == tempToyData.toyData[i].toyName);
+                if (toy != null) toy.toyOpened = tempToyData.toyData[i].toyOpened;
             }
             tempToyData = null;
             DataStorage.OldRemoveFile(StorageMethod.JSON);

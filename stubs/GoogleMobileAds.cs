@@ -49,6 +49,8 @@ namespace GoogleMobileAds.Api
 
         public bool IsLoaded() => loaded;
 
+        public void Destroy() => loaded = false;
+
         public void Show()
         {
             Console.WriteLine($"ad: interstitial {adUnitId} shown");

@@ -81,6 +81,7 @@ public class GameTests : IDisposable
         saved.GetToyByName("Cats-2").toyOpened = true;
         DataStorage.SaveToFile(saved, StorageMethod.JSON);
         old.AddToy(new Toy { toyName = "Dogs-1", toyOpened = true });
+        old.AddToy(new Toy { toyName = "Gone-1", toyOpened = true });
         File.WriteAllText(Path.Combine(data, "data.json"), JsonUtility.ToJson(old));
         Start();
         Assert.Equal(new[] { "Cats-2", "Dogs-1" }, game.toyGameData.GetOpenedToys(true).Select(t => t.toyName));
@@ -294,6 +295,7 @@ public class GameTests : IDisposable
         PlayerLoop.Frame();
         Assert.False(copy);
         Assert.Same(game, ToyController.instance);
+        Assert.False(DataStorage.CheckFile(StorageMethod.JSON));
         Assert.Single(output.ToString().Split('\n'), l => l.StartsWith("ad: banner"));
     }
 
