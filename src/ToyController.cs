@@ -417,59 +417,59 @@ public class ToyController : MonoBehaviour {
     /// </summary>
     public void CreateGridThemes()
     {
-        int _toyInd = 0;
+        int _sectionInd = 0;
         List<string> themes = toyGameData.GetListThemes();
         GameObject gridObj = Instantiate(prefabGridThemes);
         RectTransform gridRect = gridObj.GetComponent<RectTransform>();
         gridRect.SetParent(listFotAllThemes, false);
-        RectTransform[] gridImages = gridObj.GetComponentsInChildren<RectTransform>();
+        RectTransform[] gridRects = gridObj.GetComponentsInChildren<RectTransform>();
         // Picks the first four children tagged "Section"; the prefab must hold at least four or
         // later indices stay null.
-        RectTransform[] arrImages = new RectTransform[4];
+        RectTransform[] arrSections = new RectTransform[4];
         int _countOfSection = 0;
-        for (int i = 0; i < gridImages.Length; i++)
+        for (int i = 0; i < gridRects.Length; i++)
         {
-            if (gridImages[i].CompareTag("Section"))
+            if (gridRects[i].CompareTag("Section"))
             {
-                arrImages[_countOfSection] = gridImages[i];
+                arrSections[_countOfSection] = gridRects[i];
                 _countOfSection++;
             }
-            if (_countOfSection >= arrImages.Length) break;
+            if (_countOfSection >= arrSections.Length) break;
         }
         for (int i = 0; i < themes.Count; i++)
         {
             // After four themes a new page is made, so themes 0 to 3 go on page one and theme 4
             // starts page two.
-            if (_toyInd > 3)
+            if (_sectionInd > 3)
             {
                 gridObj = Instantiate(prefabGridThemes);
                 gridRect = gridObj.GetComponent<RectTransform>();
                 gridRect.SetParent(listFotAllThemes, false);
-                gridImages = gridObj.GetComponentsInChildren<RectTransform>();
-                arrImages = new RectTransform[4];                
+                gridRects = gridObj.GetComponentsInChildren<RectTransform>();
+                arrSections = new RectTransform[4];                
                 _countOfSection = 0;
-                for (int j = 0; j < gridImages.Length; j++)
+                for (int j = 0; j < gridRects.Length; j++)
                 {
-                    if (gridImages[j].CompareTag("Section"))
+                    if (gridRects[j].CompareTag("Section"))
                     {
-                        arrImages[_countOfSection] = gridImages[j];
+                        arrSections[_countOfSection] = gridRects[j];
                         _countOfSection++;
                     }
-                    if (_countOfSection >= arrImages.Length) break;
+                    if (_countOfSection >= arrSections.Length) break;
                 }
-                _toyInd = 0;
+                _sectionInd = 0;
             }
-            arrImages[_toyInd].name = themes[i];
+            arrSections[_sectionInd].name = themes[i];
             int countOpen = toyGameData.GetCountOpenedByTheme(themes[i]);
             int countTotal = toyGameData.GetCountByTheme(themes[i]);
             string strToShow = countOpen + "/" + countTotal;
-            Text txt = arrImages[_toyInd].GetComponentInChildren<Text>();
+            Text txt = arrSections[_sectionInd].GetComponentInChildren<Text>();
             if (txt != null)
             {
                 txt.enabled = true;
                 txt.text = strToShow;
             }            
-            Image[] imgs = arrImages[_toyInd].GetComponentsInChildren<Image>();
+            Image[] imgs = arrSections[_sectionInd].GetComponentsInChildren<Image>();
             // Preview sprites are looked up as "Theme-1", "Theme-2" and so on, once per image with
             // no sprite set in the prefab.
             int _ind = 1;
@@ -497,7 +497,7 @@ public class ToyController : MonoBehaviour {
                     _ind++;
                 }
             }
-            _toyInd++;
+            _sectionInd++;
         }
     }
 
