@@ -487,7 +487,7 @@ public class ToyController : MonoBehaviour {
                     if (checkSprite != null)
                     {
                         imgs[j].enabled = true;
-                        imgs[j].sprite = GetSpriteByName(themes[i] + "-" + _ind);
+                        imgs[j].sprite = checkSprite;
                     } else
                     {
                         // A missing preview sprite hides that slot rather than showing an empty
